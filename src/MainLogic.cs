@@ -21,7 +21,7 @@ public class MainLogic : MonoBehaviour
 	private static int SpareCounterB;
 
 	private static int BlockInputDuration = 0;
-	private static int AdjustCounter = 0;
+	private int AdjustCounter = 0;
 
 	/*********************** Publics ***********************/
 
@@ -114,12 +114,10 @@ public class MainLogic : MonoBehaviour
 		else
 		{
 			Camera.main.backgroundColor = ConstantManager.BK_COLORS[0];
+			CurrentHeight = 0;
 		}
 
 		IncreasingYSpeed = STARTING_SPEED;
-		// Always zeroed here, so the starting point set above for a reset challenge does not
-		// survive into play; WinGame still subtracts StartingPoint from the height.
-		CurrentHeight = 0;
 
 		UserManager.NewGame = true;
 
@@ -247,8 +245,7 @@ public class MainLogic : MonoBehaviour
 		{
 			int nDistance = RollingBackground.GetInstance().GetDistance();
 			// Starts a 20-frame countdown once the first element's height is reached; at 2 it
-			// slows time to 0.05 and waits for a tap. AdjustCounter is static and never reset
-			// here, so this fires only once per process.
+			// slows time to 0.05 and waits for a tap, once per game.
 			if ( (nDistance == FirstElementHeight) && AdjustCounter == 0)
 			{
 				AdjustCounter = 20;
@@ -315,10 +312,9 @@ public class MainLogic : MonoBehaviour
 		}
 
 		RollingBackground.Speed = new Vector3(0, IncreasingYSpeed * Time.timeScale);
-		// Height scales with timeScale so the tutorial slowdown also slows the climb, but Score
-		// does not, so it keeps rising at full rate.
+		// Height and Score scale with timeScale so the tutorial slowdown also slows the climb.
 		CurrentHeight += IncreasingYSpeed * Time.timeScale;
-		Score += IncreasingYSpeed * 10f;
+		Score += IncreasingYSpeed * 10f * Time.timeScale;
 
 	}
 

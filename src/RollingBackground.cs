@@ -231,7 +231,7 @@ public class RollingBackground : MonoBehaviour {
             return;
         }
 
-        if (m_PoopyScript.AnimationType == Poopy.Animation.Basic)
+        if (m_PoopyScript.AnimationType == Poopy.Animation.Wobble)
         {
             bool wiggle = !m_PoopyScript.IsFloating() && !m_PoopyScript.IsDying();
             // Wobble amplitude follows the rise speed, capped at 0.05; a touch fixes it at 0.02.
