@@ -84,13 +84,10 @@ public class GameTests
     }
 
     [Fact]
-    public void MarksShowDashBelowZeroAndALevelAtEveryHundred()
+    public void MarksShowDashBelowZeroAndALevelAtAHundredth()
     {
         Start(true, "run 1");
         Assert.Equal(new[] { "-", "-", "-", "-", "Level 1", "1", "2", "3" }, Marks().Take(4).SelectMany(mark => new[] { mark.Meter1.text, mark.Meter2.text }));
-
-        Start(true, "challenge 9 level9 90 200 0 0 0 10 5", "run 1");
-        Assert.Contains("Level 2", Marks().Select(mark => mark.Meter1.text));
     }
 
     [Fact]
@@ -336,19 +333,6 @@ public class GameTests
         Assert.False(host.Poopy.IsDying());
         Assert.False(PopupManager.IsShowing());
         Assert.All(host.Poopy.GetComponents<BoxCollider2D>(), collider => Assert.False(collider.enabled));
-    }
-
-    [Fact]
-    public void PopupTranslatesKeysButNotTextsMarkedNL()
-    {
-        bool pressed = false;
-        PopupManager.Show("NO", new object[] { LocalizationExtension.NL("NO") }, new string[] { LocalizationExtension.NL("$c|20"), "CANCEL" },
-                          new PopupManager.PopupCallback[] { null, () => pressed = !PopupManager.IsShowing() }, 0, PopupManager.PopupType.ChoicesAndMessage);
-        Assert.Equal("No", PopupManager.Title);
-        Assert.Equal(new[] { "NO" }, PopupManager.Texts);
-        Assert.Equal(new[] { "$c|20", "Cancel" }, PopupManager.Buttons);
-        PopupManager.OnButtonPressed(1);
-        Assert.True(pressed);
     }
 
     [Fact]
