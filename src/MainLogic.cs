@@ -15,6 +15,8 @@ public class MainLogic : MonoBehaviour
 	public static float CurrentHeight = 0f;
 	public static float MaxHeight = 0f;
 	public static float Score = 0f;
+	// The distance of this run that a game over already added to UserManager.LastDistance.
+	public static int CountedDistance = 0;
 
 	/*************** Privates ********************/
 	private static int SpareCounterA;
@@ -89,6 +91,7 @@ public class MainLogic : MonoBehaviour
 			{
 				CurrentHeight = ChallengeData.StartingPoint;
 				Score = 0;
+				CountedDistance = 0;
 			}
 
 			// Reset is consumed once: a caller must set it false again before every load that
@@ -115,6 +118,7 @@ public class MainLogic : MonoBehaviour
 		{
 			Camera.main.backgroundColor = ConstantManager.BK_COLORS[0];
 			CurrentHeight = 0;
+			CountedDistance = 0;
 		}
 
 		IncreasingYSpeed = STARTING_SPEED;
@@ -136,8 +140,9 @@ public class MainLogic : MonoBehaviour
 		SoundManager.GetInstance().PlaySound("applause", false);
 
 		// Distance counts only height climbed in this challenge, e.g. height 57.8 from start 40
-		// gives 17. Zero or negative distances are not added.
-		int nDistance = Mathf.FloorToInt( (ChallengeData == null ? CurrentHeight : (CurrentHeight - ChallengeData.StartingPoint)) );
+		// gives 17, less what a game over of this run already added. Zero or negative distances are
+		// not added.
+		int nDistance = Mathf.FloorToInt( (ChallengeData == null ? CurrentHeight : (CurrentHeight - ChallengeData.StartingPoint)) ) - CountedDistance;
 		if ( nDistance > 0 )
 		{
 			UserManager.LastDistance = (UserManager.LastDistance + nDistance);

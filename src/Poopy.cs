@@ -286,6 +286,10 @@ public class Poopy : MonoBehaviour
                 SetInvincible(true);
 
                 ShowMessage("Try again!", 5);
+                // Once the red flash is over, "Try again!" keeps its 350 frames instead of being
+                // hidden below in this same frame.
+                m_bTutorialMessageShow = m_nRedFlashDuration > 0;
+                Message.GetComponent<TextMesh>().color = Color.white;
 
                 m_bDying = false;
                 m_fDieTimer = STANDARD_DURATION;
@@ -601,13 +605,15 @@ public class Poopy : MonoBehaviour
             transform.localScale = s_InitialScale;
         }
 
-        // In a challenge, only the distance past the challenge's starting point counts.
+        // In a challenge, only the distance past the challenge's starting point counts, and only
+        // what an earlier game over of this run (before a continue or the coin shop) did not add.
         int distance = Mathf.FloorToInt(MainLogic.ChallengeData == null ?
                                         MainLogic.CurrentHeight :
-                                        MainLogic.CurrentHeight - MainLogic.ChallengeData.StartingPoint);
+                                        MainLogic.CurrentHeight - MainLogic.ChallengeData.StartingPoint) - MainLogic.CountedDistance;
 
         if (distance > 0) {
             UserManager.LastDistance += distance;
+            MainLogic.CountedDistance += distance;
         }
 
         UserManager.DistanceToAdd = UserManager.LastDistance > 0;

@@ -262,6 +262,7 @@ public class RollingBackground : MonoBehaviour {
     /// </summary>
     public void RefreshVars()
     {
+        s_fSpeedOffset = 0;
         if (bool.Parse(SkinManager.GetVar("CONSTANT_ANIMATION")))
         {
             s_fSpeedOffset = 0.1f;

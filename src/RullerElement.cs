@@ -13,7 +13,9 @@ public class RullerElement : MonoBehaviour
 
     public int GetMeter()
     {
-        return int.Parse(this.Meter1.text);
+        // A label with no number ("-", blank, "TAP!" or a level) gives -1.
+        int meter;
+        return int.TryParse(this.Meter1.text, out meter) ? meter : -1;
     }
 
     public void SetMeter(int m)

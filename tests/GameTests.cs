@@ -88,6 +88,7 @@ public class GameTests
     {
         Start(true, "run 1");
         Assert.Equal(new[] { "-", "-", "-", "-", "Level 1", "1", "2", "3" }, Marks().Take(4).SelectMany(mark => new[] { mark.Meter1.text, mark.Meter2.text }));
+        Assert.Equal(new[] { -1, 2 }, new[] { Marks()[0].GetMeter(), Marks()[3].GetMeter() });
     }
 
     [Fact]
@@ -300,15 +301,20 @@ public class GameTests
         Assert.False(host.Poopy.IsDying());
         Assert.All(host.Poopy.GetComponents<BoxCollider2D>(), collider => Assert.False(collider.enabled));
 
-        // too few coins: the shop, and the offer again at once when the game is back
+        // too few coins: the shop, and the offer again at once when the game is back; each game over
+        // adds only the distance climbed since the last
+        int distance = UserManager.LastDistance - Mathf.FloorToInt(MainLogic.CurrentHeight);
         Do(host, "run 151");
         Assert.All(host.Poopy.GetComponents<BoxCollider2D>(), collider => Assert.True(collider.enabled));
         Do(host, "hit rock", "run 71", "press 1");
+        distance += Mathf.FloorToInt(MainLogic.CurrentHeight);
+        Assert.Equal(distance, UserManager.LastDistance);
         Assert.Equal("Not enough coins", PopupManager.Title);
         Do(host, "press 1");
         Assert.Equal("CoinCarousel", Application.loadedLevelName);
         Do(host, "load GameScreen", "run 1");
         Assert.Equal("Game over", PopupManager.Title);
+        Assert.Equal(distance, UserManager.LastDistance);
 
         // in a challenge, No goes to the end screen
         Do(host, "press 0", LEVEL2, "run 100", "hit rock", "run 71", "press 0");
