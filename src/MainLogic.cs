@@ -23,7 +23,7 @@ public class MainLogic : MonoBehaviour
 	private static int SpareCounterB;
 
 	private static int BlockInputDuration = 0;
-	private int AdjustCounter = 0;
+	private int m_nTutorialCountdown = 0;
 
 	/*********************** Publics ***********************/
 
@@ -251,18 +251,18 @@ public class MainLogic : MonoBehaviour
 			int nDistance = RollingBackground.GetInstance().GetDistance();
 			// Starts a 20-frame countdown once the first element's height is reached; at 2 it
 			// slows time to 0.05 and waits for a tap, once per game.
-			if ( (nDistance == FirstElementHeight) && AdjustCounter == 0)
+			if ( (nDistance == FirstElementHeight) && m_nTutorialCountdown == 0)
 			{
-				AdjustCounter = 20;
+				m_nTutorialCountdown = 20;
 				
 				m_bTutorialStarted = true;
 			}
 
-			if ( AdjustCounter > 2 )
+			if ( m_nTutorialCountdown > 2 )
 			{
-				AdjustCounter--;
+				m_nTutorialCountdown--;
 			}
-			else if ( AdjustCounter > 0 )
+			else if ( m_nTutorialCountdown > 0 )
 			{
 				FirstElementText.text = "TAP!";
 				Time.timeScale = 0.05f;

@@ -60,7 +60,7 @@ public class Poopy : MonoBehaviour
     #endregion
 
     #region Fall
-    private float m_bHeight = 0f;
+    private float m_fHeight = 0f;
 
     private bool m_bFalling = false;
     private float m_fFallDuration = 50f;
@@ -97,8 +97,8 @@ public class Poopy : MonoBehaviour
     private float m_fSpriteIndex = 0;
     private float m_fStepIndex = 0;
 
-    private float s_fAnimationMultiplier = 1f;
-    private float s_fJumpAnimationMultiplier = 1f;
+    private float m_fAnimationMultiplier = 1f;
+    private float m_fJumpAnimationMultiplier = 1f;
 
     private bool m_bJumpAnimationSpeedSet = false;
     private float m_fJumpAnimationSpeed = 1f;
@@ -111,7 +111,7 @@ public class Poopy : MonoBehaviour
 
     private List<LevelElement> m_arrKickers;
 
-    private float s_fDieAnimationMultiplier = 1f;
+    private float m_fDieAnimationMultiplier = 1f;
 
     private bool m_bAnimate = false;
 
@@ -133,13 +133,13 @@ public class Poopy : MonoBehaviour
         }
         if (SkinManager.HasVar("ANIMATION_SPEED"))
         {
-            s_fAnimationMultiplier = s_fJumpAnimationMultiplier =
+            m_fAnimationMultiplier = m_fJumpAnimationMultiplier =
                  float.Parse(SkinManager.GetVar("ANIMATION_SPEED"), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
         if (SkinManager.HasVar("DIE_ANIMATION_SPEED"))
         {
             string value = SkinManager.GetVar("DIE_ANIMATION_SPEED");
-            s_fDieAnimationMultiplier = float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
+            m_fDieAnimationMultiplier = float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
         }
         if (SkinManager.HasVar("COIN_VALUE"))
         {
@@ -162,7 +162,7 @@ public class Poopy : MonoBehaviour
         MessageRenderer.sortingOrder = 805;
         HideMessage();
 
-        m_bHeight = transform.position.y;
+        m_fHeight = transform.position.y;
 
         // When the scene is reloaded after the coin shop, the game-over offer is shown again right
         // away and the flag is cleared so it fires only once.
@@ -204,7 +204,7 @@ public class Poopy : MonoBehaviour
 
         if (m_bFloating)
         {
-            m_fSpriteIndex += m_fJumpAnimationSpeed*s_fJumpAnimationMultiplier;
+            m_fSpriteIndex += m_fJumpAnimationSpeed*m_fJumpAnimationMultiplier;
             // Jump frames stop on the last frame instead of looping, and a frame is assigned only
             // when the integer index changes.
             if (m_fSpriteIndex < JumpAnimation.Length && (int) m_fSpriteIndex != m_nCurrentSpriteIndex)
@@ -225,7 +225,7 @@ public class Poopy : MonoBehaviour
             m_fStepIndex = 0f;
         }
 
-        m_fSpriteIndex += speed * s_fAnimationMultiplier;
+        m_fSpriteIndex += speed * m_fAnimationMultiplier;
 
         // At the end of the cycle the walk wraps to frame 0 and m_bAnimate is cleared, so Auto
         // mode plays exactly one cycle per trigger.
@@ -267,7 +267,7 @@ public class Poopy : MonoBehaviour
         {
             if (m_fDieTimer > 0)
             {
-                m_fDieTimer -= s_fDieAnimationMultiplier;
+                m_fDieTimer -= m_fDieAnimationMultiplier;
 
                 DeadPoopySpriteShadow.sprite = 
                     DeadPoopySprite.sprite = DeadAnimation[(int)m_fDieSpriteIndex];
@@ -276,7 +276,7 @@ public class Poopy : MonoBehaviour
                 // holds until the timer runs out.
                 if ((int)m_fDieSpriteIndex < DeadAnimation.Length - 1)
                 {
-                    m_fDieSpriteIndex += s_fDieAnimationMultiplier;
+                    m_fDieSpriteIndex += m_fDieAnimationMultiplier;
                 }
             }
             else if (MainLogic.ChallengeData != null && MainLogic.ChallengeData.Index == 0)
@@ -423,7 +423,7 @@ public class Poopy : MonoBehaviour
         {
             // Pins the character to x = 0 at its starting height and zero rotation. A dying
             // character is left free to move.
-            transform.position = new Vector3(0f, m_bHeight, transform.position.z);
+            transform.position = new Vector3(0f, m_fHeight, transform.position.z);
             transform.rotation = Quaternion.identity;
         }
     }

@@ -22,13 +22,13 @@ public class RollingBackground : MonoBehaviour {
 	List<GameObject> m_arrBackgrounds; //Alle Hintergrundelemente
 	List<RullerElement> m_arrRullers; //Alle Meterelemente
 
-	private float m_nRullerWidth = 0.15f; //Breite der Meterelemente
+	private float m_fRullerWidth = 0.15f; //Breite der Meterelemente
 
 	private static Vector3 ORIGINAL_POSITION = new Vector3(0, -8, 0);
 	private static Vector3 ORIGINAL_POSITION_FIRST = new Vector3(0, -1, 0);
 
-    private const float MAX_X = 12f;
-    private const float MIN_X = -8f;
+    private const float MAX_Y = 12f;
+    private const float MIN_Y = -8f;
     private const float OBJECT_DISTANCE = 3.5f;
     private const float POOPY_NORMAL_SCALE = .22f;
     private const float POOPY_WOBBLE_FREQUENCY = 10f;
@@ -37,11 +37,11 @@ public class RollingBackground : MonoBehaviour {
 
     private int m_nSpawnCount;
 	private int m_nRullerCounter;
-	private float m_nRightScreenEdge; //Rechtes Ende des Bildschirms
+	private float m_fRightScreenEdge; //Rechtes Ende des Bildschirms
 
     private Poopy m_PoopyScript;
     private bool m_bScriptInitialized;
-    private float s_fSpeedOffset = 0;
+    private float m_fSpeedOffset = 0;
 
 	private static RollingBackground instance;
 
@@ -59,7 +59,7 @@ public class RollingBackground : MonoBehaviour {
         if (SkinManager.IsLoaded()) {
             if (bool.Parse(SkinManager.GetVar("CONSTANT_ANIMATION")))
             {
-                s_fSpeedOffset = 0.1f;
+                m_fSpeedOffset = 0.1f;
             }
 
             Backgrounds = SkinManager.GetAllSprites("background").ToArray();
@@ -72,7 +72,7 @@ public class RollingBackground : MonoBehaviour {
 	public void Start() {
 		m_arrBackgrounds = new List<GameObject>();
 		m_arrRullers = new List<RullerElement>();
-		m_nRightScreenEdge = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width, 0, 0)).x;
+		m_fRightScreenEdge = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width, 0, 0)).x;
 		// Twelve tiles from y 20 down to y -18.5, 3.5 apart; each spawn adds 2 to the marker
 		// counter, so the first labels sit relative to the starting height.
 		for(int i = 6; i > -6; i--) {
@@ -93,7 +93,7 @@ public class RollingBackground : MonoBehaviour {
         }
 
 		//Neuen Hintergrund spawnen, wenn der letzte Hintergrund am Anfang eines Übergangs ist
-		float distance = m_arrBackgrounds[m_arrBackgrounds.Count-1].transform.position.y - MIN_X - OBJECT_DISTANCE;
+		float distance = m_arrBackgrounds[m_arrBackgrounds.Count-1].transform.position.y - MIN_Y - OBJECT_DISTANCE;
 		// The lowest tile has cleared the spawn threshold; the overshoot is added to the new
 		// position so spacing stays even, e.g. last at y -4.3 gives distance 0.2 and a new tile at
 		// -7.8.
@@ -140,7 +140,7 @@ public class RollingBackground : MonoBehaviour {
         }
 
 
-		Vector3 rullerPos = new Vector3(m_nRightScreenEdge - m_nRullerWidth, position.y, position.z - 0.2f);
+		Vector3 rullerPos = new Vector3(m_fRightScreenEdge - m_fRullerWidth, position.y, position.z - 0.2f);
 
         if (Ruller != null)
         {
@@ -247,7 +247,7 @@ public class RollingBackground : MonoBehaviour {
         }
         else if (m_PoopyScript.AnimationType == Poopy.Animation.Animate)
         {
-            m_PoopyScript.Animate(s_fSpeedOffset + Speed.y);
+            m_PoopyScript.Animate(m_fSpeedOffset + Speed.y);
         }
 	}
 
@@ -262,10 +262,10 @@ public class RollingBackground : MonoBehaviour {
     /// </summary>
     public void RefreshVars()
     {
-        s_fSpeedOffset = 0;
+        m_fSpeedOffset = 0;
         if (bool.Parse(SkinManager.GetVar("CONSTANT_ANIMATION")))
         {
-            s_fSpeedOffset = 0.1f;
+            m_fSpeedOffset = 0.1f;
         }
 
         Backgrounds = SkinManager.GetAllSprites("background").ToArray();
