@@ -176,7 +176,7 @@ public class RollingBackground : MonoBehaviour {
         {
             Color newColor = ConstantManager.BK_COLORS[MainLogic.ChallengeData.BackgroundColor];
 
-            if (m_nSpawnCount < 7)
+            if (m_nSpawnCount < LAST_LEVEL_OFFSET)
             {
                 newColor = ConstantManager.BK_COLORS[MainLogic.ChallengeData.PrevColor];
             }
@@ -215,7 +215,7 @@ public class RollingBackground : MonoBehaviour {
 		List<GameObject> arrRemove = new List<GameObject>();
 		foreach(GameObject bkgrd in m_arrBackgrounds) {
 			// Checked before the move, so a tile is destroyed one frame after passing y 12.
-			if(bkgrd.transform.position.y > 12) {
+			if(bkgrd.transform.position.y > MAX_Y) {
 				arrRemove.Add(bkgrd);
 			}
 			// Scaled by timeScale so pausing time also stops the scroll.
