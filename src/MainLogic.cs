@@ -179,9 +179,7 @@ public class MainLogic : MonoBehaviour
 			UserManager.LastReward = ( PlayerPrefs.GetInt("PLAYED_TUTORIAL") != 0 ) ? 0 : ChallengeData.Reward;
 		}
 
-		int MAX_SCORE = PlayerPrefs.GetInt("MAX_SCORE", 0);
-
-		if ( MAX_SCORE < UserManager.LastScore )
+		if ( PlayerPrefs.GetInt("MAX_SCORE", 0) < UserManager.LastScore )
 		{
 			PlayerPrefs.SetInt("MAX_SCORE", UserManager.LastScore);
 	    }
@@ -194,7 +192,7 @@ public class MainLogic : MonoBehaviour
         // Submit high score on Google Play
         if (Social.localUser.authenticated)
         {
-            Social.ReportScore((long)UserManager.LastScore, "YOUR_LEADERBOARD_ID", null);
+            Social.ReportScore(UserManager.LastScore, "YOUR_LEADERBOARD_ID", null);
         } // if
 
         // Runs with zero height stop here, so they change no score achievements and are not

@@ -138,8 +138,7 @@ public class Poopy : MonoBehaviour
         }
         if (SkinManager.HasVar("DIE_ANIMATION_SPEED"))
         {
-            string value = SkinManager.GetVar("DIE_ANIMATION_SPEED");
-            m_fDieAnimationMultiplier = float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
+            m_fDieAnimationMultiplier = float.Parse(SkinManager.GetVar("DIE_ANIMATION_SPEED"), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
         if (SkinManager.HasVar("COIN_VALUE"))
         {
@@ -157,7 +156,7 @@ public class Poopy : MonoBehaviour
 
     public void Start()
     {
-        MessageRenderer = (MeshRenderer)Message.GetComponent<MeshRenderer>();
+        MessageRenderer = Message.GetComponent<MeshRenderer>();
         Message.GetComponent<TextMesh>().text = string.Empty;
         MessageRenderer.sortingOrder = 805;
         HideMessage();
@@ -413,9 +412,6 @@ public class Poopy : MonoBehaviour
         }
         else
         {
-            float speed = ALPHA_OFFSET + Mathf.Clamp01(ALPHA_OFFSET + RollingBackground.Speed.y*2f);
-            float alpha = Mathf.Clamp01(ALPHA_OFFSET - RollingBackground.Speed.y*2f);
-
             PoopySprite.color = PoopyColor;
         }
 

@@ -193,8 +193,7 @@ public class RollingBackground : MonoBehaviour {
         }
         else
         {
-            Color newColor = Color.white;
-            backgroundRenderer.color = newColor;
+            backgroundRenderer.color = Color.white;
         }
 	}
 

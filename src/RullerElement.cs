@@ -103,8 +103,7 @@ public class RullerElement : MonoBehaviour
             else
                 skinColor = new Color(1, 1, 1, 0.8f);
 
-            var col = new Color(1 * skinColor.r, 1 * skinColor.g, 1 * skinColor.b, alpha);
-            Meter1.color = col;
+            Meter1.color = new Color(1 * skinColor.r, 1 * skinColor.g, 1 * skinColor.b, alpha);
             var col2 = Parent.GetComponent<SpriteRenderer>().color;
             // The parent backing stays at 40 percent of the label alpha.
             alpha = Mathf.Clamp(alpha * 0.4f, 0, 0.4f); //alpha von 0.4 bis erste 3 meter
@@ -149,8 +148,7 @@ public class RullerElement : MonoBehaviour
             else
                 skinColor = new Color(1, 1, 1, 0.8f);
 
-            var col = new Color(1 * skinColor.r, 1 * skinColor.g, 1 * skinColor.b, alpha);
-            Meter2.color = col;
+            Meter2.color = new Color(1 * skinColor.r, 1 * skinColor.g, 1 * skinColor.b, alpha);
 
             var col2 = Parent.GetComponent<SpriteRenderer>().color;
             alpha = Mathf.Clamp(alpha * 0.4f, 0, 0.4f); //alpha von 0.4 bis erste 3 meter
